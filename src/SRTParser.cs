@@ -39,11 +39,10 @@ namespace solvalia
                 return;
             }
 
-            // Splits only on "\r\n"; a file with bare "\n" line endings stays one line, so no
-            // index line parses and the list stays empty.
+            // Splits on "\r\n" and on bare "\n" line endings.
             var srt = textAsset.text.Split(new[]
             {
-                "\r\n"
+                "\r\n", "\n"
             }, StringSplitOptions.None);
 
             var readState = eReadState.Index;
@@ -91,10 +90,10 @@ namespace solvalia
                         break;
 
                     case eReadState.Text:
-                        // Lines are joined with no separator. A blank line or the last line of the
-                        // file closes the block, so a file without a trailing blank line keeps its
-                        // last subtitle.
-                        text += ln;
+                        // Lines are joined with "\n". A blank line or the last line of the file
+                        // closes the block, so a file without a trailing blank line keeps its last
+                        // subtitle.
+                        text += text.Length > 0 && ln.Length > 0 ? "\n" + ln : ln;
                         if (string.IsNullOrEmpty(ln) || i == srt.Length - 1)
                         {
                             _subtitles.Add(new SubtitleBlock(idx, from, to, text));
@@ -110,16 +109,16 @@ namespace solvalia
         }
 
         /// <summary>
-        /// Expects blocks in start order and a time that never decreases. It drops at most one
-        /// passed block per call. It returns null once all are used, and Blank while waiting for
-        /// the next block to start.
+        /// Expects blocks in start order and a time that never decreases. It drops every block
+        /// that has ended by that time. It returns null once all are used, and Blank while waiting
+        /// for the next block to start.
         /// </summary>
         public SubtitleBlock GetForTime(float time)
         {
             if (_subtitles.Count <= 0) return null;
 
             var first = _subtitles[0];
-            if (time >= first.To)
+            while (time >= first.To)
             {
                 _subtitles.RemoveAt(0);
                 if (_subtitles.Count == 0)

@@ -43,6 +43,7 @@ namespace solvalia
                 videoPlayer.playOnAwake = false;
                 videoPlayer.clip = videoClip;
                 videoPlayer.targetTexture = targetTexture;
+                videoPlayer.aspectRatio = ratio;
                 videoPlayer.playOnAwake = true;
                 // With no looping, loopPointReached fires once, at the end of the clip.
                 videoPlayer.isLooping = false;

@@ -121,6 +121,19 @@ namespace solvalia.Tests
             Assert.Null(parser.GetForTime(4.5f));
         }
 
+        [Fact]
+        public void ReadsLfFilesAndJoinsTextLinesWithALineBreak()
+        {
+            var parser = new SRTParser(new TextAsset("1\n00:00:01,000 --> 00:00:02,000\nHello\nWorld\n"));
+            Assert.Equal("Hello\nWorld", parser.GetForTime(1).Text);
+        }
+
+        [Fact]
+        public void GetForTimeDropsEveryBlockEndedBeforeAJump()
+        {
+            Assert.Null(new SRTParser(new TextAsset(Srt)).GetForTime(5));
+        }
+
         #endregion
 
         #region Components
@@ -166,6 +179,7 @@ namespace solvalia.Tests
             var eventComplete = new UnityEvent();
             eventComplete.AddListener(() => video.Calls.Add("listener"));
             Engine.SetField(video, "targetTexture", texture);
+            Engine.SetField(video, "ratio", VideoAspectRatio.FitInside);
             Engine.SetField(video, "eventComplete", eventComplete);
             Run(1);
 
@@ -175,6 +189,7 @@ namespace solvalia.Tests
             Assert.Same(scene.transform, child.transform.parent);
             Assert.Same(clip, player.clip);
             Assert.Same(texture, player.targetTexture);
+            Assert.Equal(VideoAspectRatio.FitInside, player.aspectRatio);
             Assert.False(player.isLooping);
             Assert.Equal(VideoAudioOutputMode.AudioSource, player.audioOutputMode);
             Assert.True(player.IsAudioTrackEnabled(0));
