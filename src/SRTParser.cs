@@ -18,7 +18,7 @@ namespace solvalia
             Text
         }
 
-        private List<SubtitleBlock> _subtitles;
+        private List<SubtitleBlock> _subtitles = new List<SubtitleBlock>();
 
         public SRTParser(string textAssetResourcePath)
         {

@@ -105,7 +105,7 @@ namespace solvalia.Tests
             File.WriteAllText("Resources/subtitles.srt", Srt);
 
             Assert.Equal("Hello", new SRTParser("subtitles").GetForTime(1).Text);
-            new SRTParser("missing");
+            Assert.Null(new SRTParser("missing").GetForTime(1));
             Assert.Contains("Subtitle file is null", log.ToString());
         }
 
