@@ -18,7 +18,7 @@ namespace solvalia
             Text
         }
 
-        private List<SubtitleBlock> _subtitles = new List<SubtitleBlock>();
+        private List<SubtitleBlock> _subtitles;
 
         public SRTParser(string textAssetResourcePath)
         {
@@ -33,6 +33,8 @@ namespace solvalia
 
         private void Load(TextAsset textAsset)
         {
+            _subtitles = new List<SubtitleBlock>();
+
             if (textAsset == null)
             {
                 Debug.LogError("Subtitle file is null");
@@ -46,7 +48,6 @@ namespace solvalia
             }, StringSplitOptions.None);
 
             var readState = eReadState.Index;
-            _subtitles = new List<SubtitleBlock>();
             var idx = 0;
             double from = 0;
             double to = 0;
