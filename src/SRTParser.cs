@@ -21,8 +21,7 @@ namespace solvalia
 
         public SRTParser(string textAssetResourcePath)
         {
-            var sub = Resources.Load<TextAsset>(textAssetResourcePath);
-            Load(sub);
+            Load(Resources.Load<TextAsset>(textAssetResourcePath));
         }
 
         public SRTParser(TextAsset textAsset)
